@@ -49,8 +49,9 @@ namespace ZCAD2021P
             iTextSharp.text.Document document = new iTextSharp.text.Document();  //要输出的pdf文档对象  
             PdfImportedPage newPage = null;
             PdfCopy writer = null;  //pdf页面复制工具，负责从一个pdf文档拷贝页面到另一个文档里
+            System.IO.FileStream output = null;
             int pageCount = 0;
-            List<Dictionary<string, object>> outlines = new List<Dictionary<string, object>>();
+            List<System.util.INullValueDictionary<string, object>> outlines = new List<System.util.INullValueDictionary<string, object>>();
             for (int j = 0; j < Plot_Num; j++)//读取每一个pdf文档，拷贝每一页到输出文档里
             {
                 try
@@ -60,6 +61,7 @@ namespace ZCAD2021P
                 catch
                 {
                     document.Close();
+                    output?.Close();
                     System.IO.File.Delete(outputPdf);
                     System.Windows.Forms.MessageBox.Show("文件< " + sourcePdfs[j] + " >出错，无法合并!\n\n可能原因：\n\n      1、该文件生成出错\n\n      2、电脑上装有加密软件，导致该文件被加密", "MPR2提示");
                     return;
@@ -69,7 +71,7 @@ namespace ZCAD2021P
                 if (j == 0)
                 {
                     document = new iTextSharp.text.Document(reader.GetPageSizeWithRotation(1));
-                    writer = new PdfCopy(document, new System.IO.FileStream(outputPdf, System.IO.FileMode.Create));
+                    writer = new PdfCopy(document, output = new System.IO.FileStream(outputPdf, System.IO.FileMode.Create));
                     document.Open();  //打开输出文档对象  
                 }
                 for (int i = 1; i <= pageCountcurr; i++)
@@ -77,7 +79,7 @@ namespace ZCAD2021P
                     newPage = writer.GetImportedPage(reader, i);
                     writer.AddPage(newPage);
                     pageCount++;
-                    Dictionary<string, object> outP1 = new Dictionary<string, object>
+                    System.util.NullValueDictionary<string, object> outP1 = new System.util.NullValueDictionary<string, object>
                     {
                         {"Action","GoTo"},
                         {"Title",names[j]},
@@ -91,6 +93,7 @@ namespace ZCAD2021P
             writer.Outlines = outlines;
             writer.ViewerPreferences = PdfWriter.PageModeUseOutlines;
             document.Close();
+            output.Close();
         }
 
         [CommandMethod("M_PDF_Merge")]
